@@ -138,10 +138,12 @@ namespace RobRunCN
 
         /// <summary>
         /// Starts this program again as administrator; false when it could not be started, as when
-        /// the elevation prompt is declined.
+        /// the elevation prompt is declined. Only Windows has the "runas" verb: elsewhere (Mono) the
+        /// copy would start unelevated, fail the same way and relaunch again, so none is started.
         /// </summary>
         public static bool RelaunchElevated(string args)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return false;
             try
             {
                 Process.Start(new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, args)

@@ -90,7 +90,7 @@ namespace RobRunCN
                         // writes its own log with the failure.
                         if (ex is UnauthorizedAccessException
                             && !Api.IsElevated()
-                            && Api.RelaunchElevated(string.Join(" ", args)))
+                            && Api.RelaunchElevated("\"" + string.Join("\" \"", args) + "\""))
                         {
                             log.AppendLine("relaunched elevated");
                         }
