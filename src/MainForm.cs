@@ -90,6 +90,10 @@ namespace RobRunCN
 
             AddCloseButton();
             Load += (s, e) => Init();
+            // A game folder dropped on the window is taken as the game directory.
+            AllowDrop = true;
+            DragEnter += (s, e) => { if (e.Data.GetDataPresent(DataFormats.FileDrop)) e.Effect = DragDropEffects.Copy; };
+            DragDrop += (s, e) => ShowGame(((string[])e.Data.GetData(DataFormats.FileDrop))[0]);
         }
 
         void AddCloseButton()
@@ -272,8 +276,14 @@ namespace RobRunCN
             Say("ROB RUN 简体中文汉化工具  v1.0");
             Say("");
 
-            gameDir = Api.FindGame();
-            // Without a game directory both actions are disabled, and Init returns before any
+            ShowGame(Api.FindGame());
+        }
+
+        /// <summary>Shows the game directory that Init found or that was dropped on the window.</summary>
+        void ShowGame(string dir)
+        {
+            gameDir = dir;
+            // Without a game directory both actions are disabled, and ShowGame returns before any
             // install check.
             if (gameDir == null)
             {
@@ -284,6 +294,8 @@ namespace RobRunCN
                 bRestore.Enabled = false;
                 return;
             }
+            // Re-applying the busy state enables install and restore now that gameDir is set.
+            Busy(busy);
             Say("游戏目录：" + gameDir);
             string swd = Api.SwDir(gameDir);
             Say("语言包目录：" + swd);
