@@ -54,7 +54,7 @@ namespace RobRunCN
                 using (SolidBrush b = new SolidBrush(fill)) g.FillPath(b, p);
                 using (Pen pen = new Pen(edge)) g.DrawPath(pen, p);
             }
-            Theme.Text_(g, Text, Font, fore, ClientRectangle,
+            Theme.DrawText(g, Text, Font, fore, ClientRectangle,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
         }
     }

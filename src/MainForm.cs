@@ -164,9 +164,9 @@ namespace RobRunCN
                     g.Clip = old;
                 }
 
-            Theme.Text_(g, "ROB RUN", Theme.UiFont(22f, FontStyle.Bold), Theme.Text, new Rectangle(92, 18, 300, 34), TextFormatFlags.Default);
-            Theme.Text_(g, "简体中文汉化", Theme.UiFont(13f), Theme.Accent, new Rectangle(92, 50, 400, 24), TextFormatFlags.Default);
-            Theme.Text_(g, "一键安装 · 不修改游戏原文件 · 随时完整还原", Theme.UiFont(8.5f), Theme.Dim, new Rectangle(258, 52, 500, 22), TextFormatFlags.Default);
+            Theme.DrawText(g, "ROB RUN", Theme.UiFont(22f, FontStyle.Bold), Theme.Text, new Rectangle(92, 18, 300, 34), TextFormatFlags.Default);
+            Theme.DrawText(g, "简体中文汉化", Theme.UiFont(13f), Theme.Accent, new Rectangle(92, 50, 400, 24), TextFormatFlags.Default);
+            Theme.DrawText(g, "一键安装 · 不修改游戏原文件 · 随时完整还原", Theme.UiFont(8.5f), Theme.Dim, new Rectangle(258, 52, 500, 22), TextFormatFlags.Default);
 
             {
                 Rectangle tr = new Rectangle(28, 92, 924, 102);
@@ -198,34 +198,34 @@ namespace RobRunCN
                 using (GraphicsPath badgePath = Theme.Round(new Rectangle(52, 107, 72, 19), 9))
                 using (SolidBrush badgeBg = new SolidBrush(Theme.Accent))
                     g.FillPath(badgeBg, badgePath);
-                Theme.Text_(g, "功能说明", Theme.UiFont(7.8f, FontStyle.Bold), Color.FromArgb(16, 20, 16),
+                Theme.DrawText(g, "功能说明", Theme.UiFont(7.8f, FontStyle.Bold), Color.FromArgb(16, 20, 16),
                     new Rectangle(52, 107, 72, 19), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-                Theme.Text_(g, "覆盖式汉化 · 不改动游戏任何文件", Theme.UiFont(12.5f, FontStyle.Bold), Theme.Text,
+                Theme.DrawText(g, "覆盖式汉化 · 不改动游戏任何文件", Theme.UiFont(12.5f, FontStyle.Bold), Theme.Text,
                     new Rectangle(134, 101, 780, 28), TextFormatFlags.Default);
-                Theme.Text_(g, "本软件只是在游戏上叠加了一层中文覆盖层：只在游戏目录里新增一份中文语言包，由游戏自己加载。",
+                Theme.DrawText(g, "本软件只是在游戏上叠加了一层中文覆盖层：只在游戏目录里新增一份中文语言包，由游戏自己加载。",
                     Theme.UiFont(8.8f), Theme.Muted, new Rectangle(52, 141, 876, 20), TextFormatFlags.Default);
-                Theme.Text_(g, "不改动、不替换、不删除游戏的任何原始文件；卸载后原版分毫未动，随时可以完整还原。",
+                Theme.DrawText(g, "不改动、不替换、不删除游戏的任何原始文件；卸载后原版分毫未动，随时可以完整还原。",
                     Theme.UiFont(8.8f), Theme.Muted, new Rectangle(52, 165, 876, 20), TextFormatFlags.Default);
             }
 
             DrawCard(g, new Rectangle(28, 204, 924, 112));
-            Theme.Text_(g, "【 ROB RUN 中文社区 】", Theme.UiFont(10.5f, FontStyle.Bold), Theme.Accent, new Rectangle(52, 220, 460, 22), TextFormatFlags.Default);
-            Theme.Text_(g, "开黑组队 · 攻略交流 · 汉化更新 · 一起玩", Theme.UiFont(8.8f), Theme.Text, new Rectangle(52, 242, 560, 20), TextFormatFlags.Default);
+            Theme.DrawText(g, "【 ROB RUN 中文社区 】", Theme.UiFont(10.5f, FontStyle.Bold), Theme.Accent, new Rectangle(52, 220, 460, 22), TextFormatFlags.Default);
+            Theme.DrawText(g, "开黑组队 · 攻略交流 · 汉化更新 · 一起玩", Theme.UiFont(8.8f), Theme.Text, new Rectangle(52, 242, 560, 20), TextFormatFlags.Default);
             {
                 using (GraphicsPath fp = Theme.Round(new Rectangle(52, 264, 44, 18), 9))
                 using (SolidBrush fb = new SolidBrush(Theme.Warm))
                     g.FillPath(fb, fp);
-                Theme.Text_(g, "福利", Theme.UiFont(7.5f, FontStyle.Bold), Color.FromArgb(26, 20, 8),
+                Theme.DrawText(g, "福利", Theme.UiFont(7.5f, FontStyle.Bold), Color.FromArgb(26, 20, 8),
                     new Rectangle(52, 264, 44, 18), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
             }
-            Theme.Text_(g, "加入 Q 群免费提供游戏加速器 · 欧服专线加速，延迟更低更稳", Theme.UiFont(9f, FontStyle.Bold), Theme.Warm, new Rectangle(104, 262, 700, 20), TextFormatFlags.Default);
-            Theme.Text_(g, "Q 群  123456789", Theme.UiFont(9.5f, FontStyle.Bold), Theme.Text, new Rectangle(52, 290, 260, 22), TextFormatFlags.Default);
-            Theme.Text_(g, "Kook  888888888", Theme.UiFont(8.8f), Theme.Muted, new Rectangle(300, 291, 300, 20), TextFormatFlags.Default);
-            Theme.Text_(g, "community.example  官方社区", Theme.UiFont(8.8f), Theme.Muted, new Rectangle(620, 291, 300, 20), TextFormatFlags.Default);
+            Theme.DrawText(g, "加入 Q 群免费提供游戏加速器 · 欧服专线加速，延迟更低更稳", Theme.UiFont(9f, FontStyle.Bold), Theme.Warm, new Rectangle(104, 262, 700, 20), TextFormatFlags.Default);
+            Theme.DrawText(g, "Q 群  123456789", Theme.UiFont(9.5f, FontStyle.Bold), Theme.Text, new Rectangle(52, 290, 260, 22), TextFormatFlags.Default);
+            Theme.DrawText(g, "Kook  888888888", Theme.UiFont(8.8f), Theme.Muted, new Rectangle(300, 291, 300, 20), TextFormatFlags.Default);
+            Theme.DrawText(g, "community.example  官方社区", Theme.UiFont(8.8f), Theme.Muted, new Rectangle(620, 291, 300, 20), TextFormatFlags.Default);
 
             DrawCard(g, new Rectangle(28, 324, 924, 72));
-            Theme.Text_(g, "本软件完全免费", Theme.UiFont(10f, FontStyle.Bold), Theme.Warm, new Rectangle(52, 338, 300, 20), TextFormatFlags.Default);
-            Theme.Text_(g, "禁止任何形式的售卖、倒卖、捆绑收费。若你是付费买到的，请立即申请退款并向平台举报，我们从未授权任何人收费。",
+            Theme.DrawText(g, "本软件完全免费", Theme.UiFont(10f, FontStyle.Bold), Theme.Warm, new Rectangle(52, 338, 300, 20), TextFormatFlags.Default);
+            Theme.DrawText(g, "禁止任何形式的售卖、倒卖、捆绑收费。若你是付费买到的，请立即申请退款并向平台举报，我们从未授权任何人收费。",
                 Theme.UiFont(8.6f), Theme.Muted, new Rectangle(52, 362, 876, 20), TextFormatFlags.Default);
 
             DrawCard(g, new Rectangle(28, 468, 924, 118));
@@ -235,8 +235,8 @@ namespace RobRunCN
                 Color dot = stateColor.IsEmpty ? Theme.Accent : stateColor;
                 using (SolidBrush dotBg = new SolidBrush(dot))
                     g.FillEllipse(dotBg, new Rectangle(54, 522, 9, 9));
-                Theme.Text_(g, stateText, Theme.UiFont(13f, FontStyle.Bold), Theme.Text, new Rectangle(74, 508, 840, 32), TextFormatFlags.Default);
-                Theme.Text_(g, stateHint, Theme.UiFont(8.8f), Theme.Muted, new Rectangle(74, 542, 844, 20), TextFormatFlags.Default);
+                Theme.DrawText(g, stateText, Theme.UiFont(13f, FontStyle.Bold), Theme.Text, new Rectangle(74, 508, 840, 32), TextFormatFlags.Default);
+                Theme.DrawText(g, stateHint, Theme.UiFont(8.8f), Theme.Muted, new Rectangle(74, 542, 844, 20), TextFormatFlags.Default);
                 Rectangle bar = new Rectangle(54, 568, 872, 4);
                 using (GraphicsPath bp = Theme.Round(bar, 2))
                 using (SolidBrush barBg = new SolidBrush(Color.FromArgb(33, 38, 48)))
@@ -250,9 +250,9 @@ namespace RobRunCN
                     using (SolidBrush fb = new SolidBrush(Theme.Accent))
                         g.FillPath(fb, fp);
                 }
-                Theme.Text_(g, "免费软件 · 禁止任何形式的售卖 · 若你是付费买到的，请立即申请退款", Theme.UiFont(8.5f), Theme.Dim,
+                Theme.DrawText(g, "免费软件 · 禁止任何形式的售卖 · 若你是付费买到的，请立即申请退款", Theme.UiFont(8.5f), Theme.Dim,
                     new Rectangle(28, 596, 924, 22), TextFormatFlags.Default);
-                Theme.Text_(g, "游戏加速器由「光年网游加速器」赞助 · 感谢支持", Theme.UiFont(8.5f), Color.FromArgb(196, 226, 168, 62),
+                Theme.DrawText(g, "游戏加速器由「光年网游加速器」赞助 · 感谢支持", Theme.UiFont(8.5f), Color.FromArgb(196, 226, 168, 62),
                     new Rectangle(28, 618, 924, 22), TextFormatFlags.Default);
             }
 
