@@ -176,8 +176,8 @@ namespace RobRunCN
                         g.FillPath(tb, tp);
                     using (LinearGradientBrush tg = new LinearGradientBrush(
                         new Rectangle(tr.X, tr.Y, 420, tr.Height),
-                        Color.FromArgb(30, 182, 240, 74),
-                        Color.FromArgb(0, 182, 240, 74),
+                        Color.FromArgb(30, Theme.Accent),
+                        Color.FromArgb(0, Theme.Accent),
                         LinearGradientMode.Horizontal))
                     {
                         // The gradient is clipped to the rounded panel so its square corners do
@@ -187,7 +187,7 @@ namespace RobRunCN
                         g.FillRectangle(tg, tr);
                         g.Clip = oldC;
                     }
-                    using (Pen tpn = new Pen(Color.FromArgb(96, 182, 240, 74)))
+                    using (Pen tpn = new Pen(Color.FromArgb(96, Theme.Accent)))
                         g.DrawPath(tpn, tp);
                     Region oldL = g.Clip;
                     g.SetClip(tp);
@@ -252,7 +252,7 @@ namespace RobRunCN
                 }
                 Theme.DrawText(g, "免费软件 · 禁止任何形式的售卖 · 若你是付费买到的，请立即申请退款", Theme.UiFont(8.5f), Theme.Dim,
                     new Rectangle(28, 596, 924, 22), TextFormatFlags.Default);
-                Theme.DrawText(g, "游戏加速器由「光年网游加速器」赞助 · 感谢支持", Theme.UiFont(8.5f), Color.FromArgb(196, 226, 168, 62),
+                Theme.DrawText(g, "游戏加速器由「光年网游加速器」赞助 · 感谢支持", Theme.UiFont(8.5f), Color.FromArgb(196, Theme.Warm),
                     new Rectangle(28, 618, 924, 22), TextFormatFlags.Default);
             }
 
