@@ -592,11 +592,11 @@ namespace RobRunCN
             {
                 // If shell execution fails, the plain Process.Start overload is tried, and only a
                 // second failure is reported to the user.
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch
             {
-                try { System.Diagnostics.Process.Start(url); }
+                try { Process.Start(url); }
                 catch (Exception ex) { MessageBox.Show("打开链接失败：" + ex.Message); }
             }
         }
