@@ -471,10 +471,9 @@ namespace RobRunCN
                 byte[] data = Api.Unpack(Api.Resources[i]);
                 string dst = Path.Combine(swd, name);
                 File.WriteAllBytes(dst, data);
-                var fi = new FileInfo(dst);
                 // A short write throws here, which stops the install before the catalog is
                 // patched. The partial bundle stays on disk until a restore removes it.
-                if (fi.Length != data.Length)
+                if (new FileInfo(dst).Length != data.Length)
                     throw new Exception("写入校验失败：" + name);
                 Ui(() => Say($"  {data.Length:N0} 字节  sha256 {Api.HashHex(data).Substring(0, 16)}…"));
                 // Each bundle adds 24 points after a base of 12. With three bundles the bar reads
